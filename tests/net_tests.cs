@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+// net/ as the game joins it, against the server stand-in over HTTPS.
+public class net_tests : IDisposable
+{
+    readonly string data_path = Directory.CreateTempSubdirectory().FullName;
+    readonly short port = free_port();
+    readonly Microsoft.AspNetCore.Builder.WebApplication server_app;
+    readonly net.client client;
+
+    public net_tests()
+    {
+        server_app = server.start(Path.Combine(data_path, "StreamingAssets", "ssl", "ca.crt"), "127.0.0.1", port);
+        host.start(typeof(net.client).Assembly, data_path, Path.Combine(data_path, "user"));
+        net.manager.set_port(port);
+        client = new GameObject("client", typeof(net.client)).GetComponent<net.client>();
+    }
+
+    public void Dispose() => server_app.DisposeAsync().AsTask().Wait();
+
+    // The client's port is a short.
+    public static short free_port()
+    {
+        while (true)
+        {
+            var p = Random.Shared.Next(20000, 32000);
+            try { var l = new TcpListener(IPAddress.Loopback, p); l.Start(); l.Stop(); return (short)p; }
+            catch (SocketException) { }
+        }
+    }
+
+    public static T wait<T>(Task<T> task)
+    {
+        Assert.True(host.run_until(() => task.IsCompleted));
+        return task.Result;
+    }
+
+    [Fact]
+    public void login_gives_the_servers_error_or_a_session_that_later_requests_send()
+    {
+        Assert.True(wait(client.validate_version()));
+        Assert.Equal(401, wait(net.manager.get<object>("/client/globals")).id);
+
+        var wrong = wait(client.login("player@example.com", "nope"));
+        Assert.Equal((2, "wrong email or password"), (wrong.id, wrong.msg));
+        Assert.Null(client.session_id);
+
+        Assert.Equal(0, wait(client.login("player@example.com", "secret")).id);
+        Assert.NotNull(client.session_id);
+        Assert.Equal(0, wait(net.manager.get<object>("/client/globals")).id);
+    }
+
+    [Fact]
+    public void nothing_listening_or_another_ca_is_an_error()
+    {
+        net.manager.set_port(free_port());
+        Assert.Equal(1, wait(net.manager.get<object>("/client/game/keepalive")).id);
+
+        var other_port = free_port();
+        using var other = server.start(Path.Combine(data_path, "other_ca.crt"), "127.0.0.1", other_port);
+        net.manager.set_port(other_port);
+        Assert.Equal(1, wait(net.manager.get<object>("/client/game/keepalive")).id);
+        net.manager.set_port(port);
+        Assert.Equal(0, wait(net.manager.get<object>("/client/game/keepalive")).id);
+    }
+}
