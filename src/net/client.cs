@@ -145,6 +145,7 @@ namespace net
 			inventory.loader.unload_bundles();
 			manager.clear_sessid ();
 			session_id = null;
+			on_logout?.Invoke ();
 			return true;
 		}
 

@@ -116,6 +116,7 @@ namespace profile {
             net.models.api_resp<response> r = await manager.post<response>("/client/game/profile/items/moving", actions);
             if (r.id != 0) {
                 Debug.LogErrorFormat("err: {0}", r.msg);
+                return;
             }
 
             foreach (save i in r.data.add) {
