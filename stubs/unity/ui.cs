@@ -1,5 +1,5 @@
-// Stand-in for the engine's UI, TextMeshPro and event system types that the project calls. The
-// host's event system (host.cs) sends the pointer events.
+// Stand-in for the engine's UI, TextMeshPro, event system and Input System types that the project
+// calls. The host (host.cs) sends the pointer events and fires the input actions.
 using System;
 using UnityEngine.EventSystems;
 
