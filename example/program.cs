@@ -57,8 +57,9 @@ public static class scene
         var item_prefab = host.make_prefab(ui("item", null, 0, 0, 64, 64));
         var icon = ui("icon", item_prefab, 0, 0, 64, 64, typeof(Image));
         var background = ui("background", item_prefab, 0, 0, 64, 64, typeof(Image));
-        host.set(item_prefab.AddComponent<inventory.item.inventory>(), "icon", icon.GetComponent<Image>());
-        host.set(item_prefab.GetComponent<inventory.item.inventory>(), "background", background.GetComponent<Image>());
+        var item_script = item_prefab.AddComponent<inventory.item.inventory>();
+        host.set(item_script, "icon", icon.GetComponent<Image>());
+        host.set(item_script, "background", background.GetComponent<Image>());
 
         var game = new GameObject("game", typeof(init.config), typeof(net.client), typeof(profile.main), typeof(inventory.manager));
         host.set(game.GetComponent<inventory.manager>(), "item_prefab", item_prefab);
@@ -100,8 +101,8 @@ public static class scene
         host.set(canvas.GetComponent<ui.input>(), "inventory_panel", character);
 
         var player = new GameObject("player", typeof(CharacterController), typeof(player.manager));
-        player.GetComponent<CharacterController>().height = 1.7f;
-        player.GetComponent<CharacterController>().center = new Vector3(0, 0.85f, 0);
+        var controller = player.GetComponent<CharacterController>();
+        (controller.height, controller.center) = (1.7f, new Vector3(0, 0.85f, 0));
         var look_target = new GameObject("look_target");
         look_target.transform.SetParent(player.transform);
         look_target.transform.localPosition = new Vector3(0, 1.6f, 0);

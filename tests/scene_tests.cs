@@ -148,9 +148,9 @@ public class scene_tests : IDisposable
         Assert.True(host.run_until(() => item("item2") == null));
         run("key K");
         Assert.True(host.run_until(() => UnityEngine.Object.FindObjectsOfType<inventory.item.inventory>().Length == 3));
-        var added = server_profile().inv.items.Where(i => i.tpl == "1794745481780136366").Select(i => (i.location.x, i.location.y));
-        Assert.Equal(new[] { (0, 0), (1, 0) }, added);
-        Assert.DoesNotContain(server_profile().inv.items, i => i.id == "item2");
+        var items = server_profile().inv.items;
+        Assert.Equal(new[] { (0, 0), (1, 0) }, items.Where(i => i.tpl == "1794745481780136366").Select(i => (i.location.x, i.location.y)));
+        Assert.DoesNotContain(items, i => i.id == "item2");
     }
 
     [Fact]

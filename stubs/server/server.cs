@@ -119,7 +119,8 @@ public static class server
         var taken = new bool[w, h];
         foreach (var i in data["profile"]["inv"]["items"].AsArray().Where(i => (string)i["parent_id"] == parent && (string)i["slot_id"] == slot))
         {
-            var (x, y, sx, sy) = ((int)i["location"]["x"], (int)i["location"]["y"], (int)data["items"][(string)i["tpl"]]["width"], (int)data["items"][(string)i["tpl"]]["height"]);
+            var template = data["items"][(string)i["tpl"]];
+            var (x, y, sx, sy) = ((int)i["location"]["x"], (int)i["location"]["y"], (int)template["width"], (int)template["height"]);
             if ((bool)i["location"]["r"]) (sx, sy) = (sy, sx);
             for (int dx = 0; dx < sx; dx++) for (int dy = 0; dy < sy; dy++)
                 if (x + dx < w && y + dy < h) taken[x + dx, y + dy] = true;
