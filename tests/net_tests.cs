@@ -10,7 +10,7 @@ using Xunit;
 public class net_tests : IDisposable
 {
     readonly string data_path = Directory.CreateTempSubdirectory().FullName;
-    readonly short port = free_port();
+    readonly int port = free_port();
     readonly Microsoft.AspNetCore.Builder.WebApplication server_app;
     readonly net.client client;
 
@@ -24,20 +24,20 @@ public class net_tests : IDisposable
 
     public void Dispose() => server_app.DisposeAsync().AsTask().Wait();
 
-    // The client's port is a short.
-    public static short free_port()
+    // Above 32767, which a short can't hold.
+    public static int free_port()
     {
         while (true)
         {
-            var p = Random.Shared.Next(20000, 32000);
-            try { var l = new TcpListener(IPAddress.Loopback, p); l.Start(); l.Stop(); return (short)p; }
+            var p = Random.Shared.Next(33000, 60000);
+            try { var l = new TcpListener(IPAddress.Loopback, p); l.Start(); l.Stop(); return p; }
             catch (SocketException) { }
         }
     }
 
-    public static T wait<T>(Task<T> task)
+    public static T wait<T>(Task<T> task, float seconds = 10)
     {
-        Assert.True(host.run_until(() => task.IsCompleted));
+        Assert.True(host.run_until(() => task.IsCompleted, seconds));
         return task.Result;
     }
 
@@ -57,10 +57,16 @@ public class net_tests : IDisposable
     }
 
     [Fact]
-    public void nothing_listening_or_another_ca_is_an_error()
+    public void nothing_listening_another_ca_or_no_answer_is_an_error()
     {
         net.manager.set_port(free_port());
         Assert.Equal(1, wait(net.manager.get<object>("/client/game/keepalive")).id);
+
+        var silent = new TcpListener(IPAddress.Loopback, free_port());
+        silent.Start();
+        net.manager.set_port(((IPEndPoint)silent.LocalEndpoint).Port);
+        Assert.False(wait(client.validate_version(), 40));
+        silent.Stop();
 
         var other_port = free_port();
         using var other = server.start(Path.Combine(data_path, "other_ca.crt"), "127.0.0.1", other_port);

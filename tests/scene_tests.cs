@@ -12,7 +12,7 @@ using Xunit;
 public class scene_tests : IDisposable
 {
     readonly string dir = Directory.CreateTempSubdirectory().FullName;
-    readonly short port = net_tests.free_port();
+    readonly int port = net_tests.free_port();
     readonly Microsoft.AspNetCore.Builder.WebApplication server_app;
     readonly StringWriter log = new StringWriter();
 
@@ -96,6 +96,7 @@ public class scene_tests : IDisposable
         Assert.Equal(new Vector2Int(1, 0), item("item2").get_pos());
         Assert.True(item("item3").get_rot());
         Assert.Equal(new Vector2(192, 128), item("item3").get_rt().sizeDelta);
+        Assert.NotNull(inventory.manager.instance.get_item("1794745702318260094").prefab);
         Assert.Equal("", JObject.Parse(File.ReadAllText(Path.Combine(dir, "user", "auth")))["password"]);
     }
 
@@ -147,8 +148,12 @@ public class scene_tests : IDisposable
         run(tile(2, 0), "key Delete");
         Assert.True(host.run_until(() => item("item2") == null));
         run("key K");
+        profile.main.Instance.item_move("item3", new inventory.item.action.to { id = "stash1", container = "main", location = new inventory.item.location { x = 5, y = 5 } });
         Assert.True(host.run_until(() => UnityEngine.Object.FindObjectsOfType<inventory.item.inventory>().Length == 3));
+        var saving = profile.main.Instance.save();
+        Assert.True(host.run_until(() => saving.IsCompleted));
         var items = server_profile().inv.items;
+        Assert.Equal(5, items.Single(i => i.id == "item3").location.x);
         Assert.Equal(new[] { (0, 0), (1, 0) }, items.Where(i => i.tpl == "1794745481780136366").Select(i => (i.location.x, i.location.y)));
         Assert.DoesNotContain(items, i => i.id == "item2");
     }
@@ -170,6 +175,7 @@ public class scene_tests : IDisposable
         run("toggle toggle_remember");
         login();
         Assert.Equal("secret", JObject.Parse(File.ReadAllText(Path.Combine(dir, "user", "auth")))["password"]);
+        Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode(Path.Combine(dir, "user", "auth")));
         var session = net.client.Instance.session_id;
         drag(0, 0, tile(9, 11));
         run("click button_logout");

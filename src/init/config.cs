@@ -8,10 +8,7 @@ namespace init {
         private class client_config {
             public string proto;
             public string ip;
-            /// <summary>
-            /// The port must fit a short (at most 32767) or deserializing fails.
-            /// </summary>
-            public short port;
+            public int port;
         }
         
         private void Awake() {

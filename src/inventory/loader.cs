@@ -22,7 +22,7 @@ namespace inventory
 	public static class loader 
 	{
 		private static string platform_dir = "windows";
-		private static List<AssetBundle> bundles = new List<AssetBundle>();
+		private static Dictionary<string, AssetBundle> bundles = new Dictionary<string, AssetBundle>();
 
 		/// <summary>
 		/// Items load one after another. The dictionary key becomes the item id.
@@ -37,7 +37,7 @@ namespace inventory
 			return dict;
 		}
 		public static void unload_bundles(){
-			foreach (var bundle in bundles) {
+			foreach (var bundle in bundles.Values) {
 				// Passing true also destroys assets already loaded from the bundle, so prefabs
 				// taken from it stop working.
 				if (bundle != null){ bundle.Unload (true); }
@@ -70,9 +70,13 @@ namespace inventory
 				return null;
 			}
 
-			var bundle_request = AssetBundle.LoadFromFileAsync (path);
-			await bundle_request;
-			var bundle = bundle_request.assetBundle;
+			// A file loads only once while its bundle stays loaded, so items that share it
+			// share the bundle.
+			if (!bundles.TryGetValue (path, out var bundle)) {
+				var bundle_request = AssetBundle.LoadFromFileAsync (path);
+				await bundle_request;
+				bundle = bundle_request.assetBundle;
+			}
 			if (bundle == null){
 				Debug.LogErrorFormat ("failed to load bundle {0}", p);
 				return null;
@@ -98,7 +102,7 @@ namespace inventory
 				return null;
 			}
 			// Kept loaded so the prefab stays valid until unload_bundles.
-			bundles.Add (bundle);
+			bundles [path] = bundle;
 			
 			return item;
 		}

@@ -135,7 +135,7 @@ namespace net
 			await main.Instance.save();
 			var response = await manager.get<object> ("/client/game/logout");
 			// A failed logout keeps the session, the inventory objects and the bundles.
-			if (response.id != 0) {
+			if (response == null || response.id != 0) {
 				return false;
 			}
 			var items = FindObjectsOfType<inventory.item.inventory> ();
@@ -154,7 +154,7 @@ namespace net
 			// Order matters: globals, then the item catalogue, then the profile. on_loading_end
 			// fires only when all three succeed.
 			var response = await manager.get<object> ("/client/globals");
-			if (response.id != 0) {
+			if (response == null || response.id != 0) {
 				return false;
 			}
 

@@ -22,10 +22,7 @@ namespace net
 	{
 		public static string server_protocol = "https";
 		public static string server_ip = "127.0.0.1";
-		/// <summary>
-		/// A short caps the port at 32767.
-		/// </summary>
-		public static short  server_port = 1337;
+		public static int    server_port = 1337;
 
 		private static X509Certificate2 ca_cert;
 		private static System.Net.Http.HttpClient client;
@@ -39,9 +36,9 @@ namespace net
 				ServerCertificateCustomValidationCallback = validate_certificate
 			};
 			var http_client = new System.Net.Http.HttpClient (handler);
-			// With no timeout, a request ends only on a reply, an error or cancellation. get<T>
-			// and post<T> pass no token.
-			http_client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
+			// get<T> and post<T> pass no token, so a server that never answers ends the request
+			// at this timeout, as cancelled.
+			http_client.Timeout = TimeSpan.FromSeconds (30);
 			return http_client;
 		}
 		/// <summary>
@@ -86,7 +83,7 @@ namespace net
 
 		public static void set_protocol(string p) => server_protocol = p;
 		public static void set_ip(string s) => server_ip = s;
-		public static void set_port(short p) => server_port = p;
+		public static void set_port(int p) => server_port = p;
 
 		public static void set_sessid(string s) => sessid = s;
 		public static void clear_sessid() => sessid = null;

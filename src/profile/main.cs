@@ -113,9 +113,13 @@ namespace profile {
         public async Task save() {
             // An empty queue sends no request.
             if (actions.Count == 0) return;
-            net.models.api_resp<response> r = await manager.post<response>("/client/game/profile/items/moving", actions);
+            // Actions queued while this request is under way wait for the next save.
+            var sent = actions;
+            actions = new List<action.is_action>();
+            net.models.api_resp<response> r = await manager.post<response>("/client/game/profile/items/moving", sent);
             if (r.id != 0) {
                 Debug.LogErrorFormat("err: {0}", r.msg);
+                actions.InsertRange(0, sent);
                 return;
             }
 
@@ -127,7 +131,7 @@ namespace profile {
                 inventory.manager.instance.delete_item(id);
             }
             
-            actions.Clear();
+            sent.Clear();
         }
 
         public void load_inventory() {
@@ -154,13 +158,13 @@ namespace profile {
             return item_prefab;
         }
         
-        private void action_add(action.is_action a) {
+        private async void action_add(action.is_action a) {
             actions.Add(a);
             
             // Add and remove are saved at once, so the reply can create or destroy the item
             // object; moves wait for the save loop.
             if(a.action == "add" || a.action == "remove") {
-                save();
+                await save();
             }
         }
         

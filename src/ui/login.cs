@@ -99,6 +99,9 @@ namespace ui
             var json_data = JsonConvert.SerializeObject(data);
 
             var sw = File.CreateText(path_auth_save);
+            // Only the user may read the file, as it can hold the password.
+            if(!OperatingSystem.IsWindows())
+                File.SetUnixFileMode(path_auth_save, UnixFileMode.UserRead | UnixFileMode.UserWrite);
             sw.Write(json_data);
             sw.Close();
         }

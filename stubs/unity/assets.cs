@@ -2,6 +2,7 @@
 // names one GameObject a line; a texture keeps only the size read from a PNG's header.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -27,11 +28,14 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
+        internal static HashSet<string> loaded = new HashSet<string>();
         GameObject[] assets;
+        string path;
 
-        // A missing file loads as null.
+        // A missing file, or one whose bundle is still loaded, loads as null.
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest {
-            assetBundle = !File.Exists(path) ? null : new AssetBundle {
+            assetBundle = !File.Exists(path) || !loaded.Add(Path.GetFullPath(path)) ? null : new AssetBundle {
+                path = Path.GetFullPath(path),
                 assets = File.ReadAllLines(path).Where(l => l.Trim() != "").Select(l => host.make_prefab(new GameObject(l.Trim()))).ToArray()
             }
         };
@@ -43,6 +47,7 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects) foreach (var a in assets) a.destroyed = true;
+            loaded.Remove(path);
             destroyed = true;
         }
     }
