@@ -130,8 +130,6 @@ namespace profile {
             foreach (string id in r.data.del) {
                 inventory.manager.instance.delete_item(id);
             }
-            
-            sent.Clear();
         }
 
         public void load_inventory() {

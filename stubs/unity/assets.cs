@@ -33,12 +33,16 @@ namespace UnityEngine
         string path;
 
         // A missing file, or one whose bundle is still loaded, loads as null.
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest {
-            assetBundle = !File.Exists(path) || !loaded.Add(Path.GetFullPath(path)) ? null : new AssetBundle {
-                path = Path.GetFullPath(path),
-                assets = File.ReadAllLines(path).Where(l => l.Trim() != "").Select(l => host.make_prefab(new GameObject(l.Trim()))).ToArray()
-            }
-        };
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            path = Path.GetFullPath(path);
+            return new AssetBundleCreateRequest {
+                assetBundle = !File.Exists(path) || !loaded.Add(path) ? null : new AssetBundle {
+                    path = path,
+                    assets = File.ReadAllLines(path).Where(l => l.Trim() != "").Select(l => host.make_prefab(new GameObject(l.Trim()))).ToArray()
+                }
+            };
+        }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) => new AssetBundleRequest { allAssets = assets.Where(a => a is T && a.name == name).ToArray() };
         public AssetBundleRequest LoadAllAssetsAsync<T>() => new AssetBundleRequest { allAssets = assets.Where(a => a is T).ToArray() };
