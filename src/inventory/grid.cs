@@ -110,7 +110,7 @@ namespace inventory {
 				// item is not reparented.
 				for (int x = 0; x < size.x; x++) {
 					for (int y = 0; y < size.y; y++) {
-						if (EqualityComparer<item.inventory>.Default.Equals(matrix[x, y], i)) {
+						if (matrix [x, y] == i) {
 							matrix [x, y] = null;
 						}
 					}
