@@ -21,7 +21,7 @@ namespace ui
             stash.init(stash_data.size_x, stash_data.size_y);
             stash.id = profile.main.Instance.get_data().inv.stash;
 
-            Vector2 stash_size = new Vector2(stash_data.size_x*64+16, stash_data.size_y*64);
+            Vector2 stash_size = new Vector2(stash_data.size_x*inventory.grid.TILE_SIZE+16, stash_data.size_y*inventory.grid.TILE_SIZE);
             //offset for some reason
             stash_content.sizeDelta = new Vector2(0, stash_size.y+8);
 

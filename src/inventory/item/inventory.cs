@@ -29,7 +29,7 @@ namespace inventory.item {
 
         private void itemSize() {
             // A 2x3 item gets a 128x192 pixel rect.
-            r_t.sizeDelta = new Vector2(size.x * 64, size.y * 64);
+            r_t.sizeDelta = new Vector2(size.x * grid.TILE_SIZE, size.y * grid.TILE_SIZE);
         }
 
         public bool rotate() {
