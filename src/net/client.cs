@@ -69,14 +69,14 @@ namespace net
 			// failing takes at least five seconds.
 			for (int i = 0; i< 5; i++){
 				await Task.Delay (1000);
-				var response = await manager.get<object> ($"/client/game/keepalive");
+				var response = await manager.get<object> ("/client/game/keepalive");
 				if (response.id == 0){ break; }
 			}
 		}
 
 		// validate game version 게임 버젼 확인
 		public async Task<bool> validate_version(){
-			var resp = await manager.post<object>($"/client/game/version/validate", new ver_validate() {
+			var resp = await manager.post<object>("/client/game/version/validate", new ver_validate() {
 				major = "0",
 				minor = "0",
 				build = "0"
