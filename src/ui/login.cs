@@ -34,7 +34,7 @@ namespace ui
         {
             panel = GetComponent<panels>();
 
-            path_auth_save = Path.Combine(Application.persistentDataPath+"/auth");
+            path_auth_save = Path.Combine(Application.persistentDataPath, "auth");
 
             panel.open_loading();
             text_loading.gameObject.SetActive(false);
