@@ -30,7 +30,7 @@ namespace ui
         {
             login_manager.on_logout();
         }
-        public async void on_exit()
+        public void on_exit()
         {
             on_logout();
             Application.Quit();
