@@ -148,12 +148,12 @@ namespace profile {
             inventory.item.data item_data = inventory.manager.instance.get_item(item.tpl);
 
             instance i = new instance(item.id, item_data);
-            inventory.item.inventory item_prefab = inventory.manager.instance.create_item();
-            item_prefab.init(i);
+            inventory.item.inventory item_object = inventory.manager.instance.create_item();
+            item_object.init(i);
 
-            inventory.manager.instance.place_item(item_prefab, item.parent_id, item.slot_id, item.location);
+            inventory.manager.instance.place_item(item_object, item.parent_id, item.slot_id, item.location);
 
-            return item_prefab;
+            return item_object;
         }
         
         private async void action_add(action.is_action a) {
