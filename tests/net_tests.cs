@@ -68,6 +68,15 @@ public class net_tests : IDisposable
         Assert.False(wait(client.validate_version(), 40));
         silent.Stop();
 
+        var empty = new TcpListener(IPAddress.Loopback, free_port());
+        empty.Start();
+        Task.Run(() => { using var c = empty.AcceptTcpClient(); var s = c.GetStream(); s.Read(new byte[4096]); s.Write("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"u8); });
+        net.manager.set_protocol("http");
+        net.manager.set_port(((IPEndPoint)empty.LocalEndpoint).Port);
+        Assert.False(wait(client.loading()));
+        net.manager.set_protocol("https");
+        empty.Stop();
+
         var other_port = free_port();
         using var other = server.start(Path.Combine(data_path, "other_ca.crt"), "127.0.0.1", other_port);
         net.manager.set_port(other_port);

@@ -108,12 +108,6 @@ namespace net
 			};
 
 			var response = await manager.post<string>("/launcher/profile/login", request);
-			if (response == null){
-				return new net.models.api_resp<string> {
-					id = -1,
-					msg = "no response from server"
-				};
-			}
 
 			// The session is stored here and in manager, which sends it as the cookie. Keepalive
 			// starts only on a successful login.
@@ -135,7 +129,7 @@ namespace net
 			await main.Instance.save();
 			var response = await manager.get<object> ("/client/game/logout");
 			// A failed logout keeps the session, the inventory objects and the bundles.
-			if (response == null || response.id != 0) {
+			if (response.id != 0) {
 				return false;
 			}
 			var items = FindObjectsOfType<inventory.item.inventory> ();
@@ -154,7 +148,7 @@ namespace net
 			// Order matters: globals, then the item catalogue, then the profile. on_loading_end
 			// fires only when all three succeed.
 			var response = await manager.get<object> ("/client/globals");
-			if (response == null || response.id != 0) {
+			if (response.id != 0) {
 				return false;
 			}
 

@@ -143,12 +143,15 @@ namespace net
 
 		public static async Task<api_resp<T>> get<T>(string url) {
 			string response = await get (url);
-			// An empty response body gives null rather than an error object.
-			return JsonConvert.DeserializeObject<api_resp<T>> (response);
+			return parse<T> (response);
 		}
 		public static async Task<api_resp<T>> post<T>(string url, object data) {
 			string response = await post (url, data);
-			return JsonConvert.DeserializeObject<api_resp<T>> (response);
+			return parse<T> (response);
+		}
+		// An empty response body deserializes to null, so it becomes an error object too.
+		private static api_resp<T> parse<T>(string response) {
+			return JsonConvert.DeserializeObject<api_resp<T>> (response) ?? new api_resp<T> { id = -1, msg = "no response from server" };
 		}
 
 		private static string error_json(int id, string message) {
